@@ -7,7 +7,7 @@ namespace FenbeRen.Tags.WebUi;
 public sealed record TagValueDto(
     string Path,
     string TagKind,
-    string Raw,
+    string? Raw,
     DateTime TimestampUtc,
     bool IsDirty,
     bool IsScanned);
@@ -25,4 +25,4 @@ public sealed record EntryValuesDto(
     DateTime SampledAtUtc,
     bool Full,
     IReadOnlyList<TagValueDto> Values,
-    IReadOnlyList<ContainerFlagDto> ContainerFlags);
+    IReadOnlyList<ContainerFlagDto>? ContainerFlags);

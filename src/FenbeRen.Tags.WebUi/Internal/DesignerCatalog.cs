@@ -132,7 +132,7 @@ internal sealed class DesignerCatalog
                 DisplayName: meta.DisplayName ?? meta.Name,
                 Namespace: ns,
                 Prefix: meta.Prefix ?? DerivePrefix(ns),
-                Panels: [.. panels.OrderBy(f => f.Panel.Order ?? int.MaxValue).Select(f => f.Panel)],
+                Fields: [.. panels.OrderBy(f => f.Panel.Order ?? int.MaxValue).Select(f => f.Panel)],
                 TagAttributes: meta.TagAttributes,
                 CbntAttributes: meta.CbntAttributes
             ));
@@ -172,7 +172,7 @@ internal sealed class DesignerCatalog
                 Kind: "group",
                 Required: required,
                 Default: null,
-                Enums: null,
+                EnumValues: null,
                 Min: null,
                 Max: null,
                 MinLength: null,
@@ -193,7 +193,7 @@ internal sealed class DesignerCatalog
             Kind: shape.Kind,
             Required: required,
             Default: null,
-            Enums: shape.Enums,
+            EnumValues: shape.Enums,
             Min: shape.Min,
             Max: shape.Max,
             MinLength: shape.MinLength,
@@ -222,7 +222,7 @@ internal sealed class DesignerCatalog
             Kind: shape.Kind,
             Required: required,
             Default: required ? null : attribute.DefaultValue,
-            Enums: shape.Enums,
+            EnumValues: shape.Enums,
             Min: shape.Min,
             Max: shape.Max,
             MinLength: shape.MinLength,
@@ -365,10 +365,10 @@ internal sealed class DesignerCatalog
                     Name: name,
                     Label: ui?.Label,
                     Attributes: DescribeAttributes(complex, tagName),
-                    ChildNames: [.. children.Select(c => c.QualifiedName.Name)],
-                    AllowsForeign: allowsForeign,
-                    ReusableAttributes: complex.AttributeWildcard != null,
-                    Description: null
+                    Children: [.. children.Select(c => c.QualifiedName.Name)],
+                    AllowsForeignElements: allowsForeign,
+                    AllowsCustomAttributes: complex.AttributeWildcard != null,
+                    TextContent: null
                 ));
 
                 foreach (var child in children)
@@ -382,10 +382,10 @@ internal sealed class DesignerCatalog
                     Name: name,
                     Label: ui?.Label,
                     Attributes: [],
-                    ChildNames: [],
-                    AllowsForeign: false,
-                    ReusableAttributes: false,
-                    Description: ui?.Help ?? ui?.Placeholder ?? "文本"
+                    Children: [],
+                    AllowsForeignElements: false,
+                    AllowsCustomAttributes: false,
+                    TextContent: ui?.Help ?? ui?.Placeholder ?? "文本"
                 ));
             }
         }
@@ -572,7 +572,7 @@ internal sealed class DesignerCatalog
                 Kind: kind,
                 Required: bool.TryParse((string?)element.Attribute("required"), out var required) && required,
                 Default: (string?)element.Attribute("default"),
-                Enums: enums,
+                EnumValues: enums,
                 Min: ParseDecimal((string?)element.Attribute("min")),
                 Max: ParseDecimal((string?)element.Attribute("max")),
                 MinLength: int.TryParse((string?)element.Attribute("minLength"), NumberStyles.Integer, CultureInfo.InvariantCulture, out var len) ? len : null,

@@ -14,7 +14,7 @@ public abstract record TagNodeDto(
   string? Parent,
   int Depth,
   string Name,
-  string ChannelName,
+  string? ChannelName,
   string AccessMode
 );
 
@@ -24,9 +24,9 @@ public sealed record TagGrpNodeDto(
   string? Parent,
   int Depth,
   string Name,
-  string ChannelName,
+  string? ChannelName,
   string AccessMode,
-  string EntryKey,
+  string? EntryKey,
   bool IsEntry,
   bool IsEnabled,
   int? ScanIntervalMs
@@ -38,7 +38,7 @@ public sealed record TagCbntNodeDto(
   string? Parent,
   int Depth,
   string Name,
-  string ChannelName,
+  string? ChannelName,
   string AccessMode,
   bool IsEnabled,
   string? StartAddress
@@ -50,7 +50,7 @@ public sealed record TagLeafNodeDto(
   string? Parent,
   int Depth,
   string Name,
-  string ChannelName,
+  string? ChannelName,
   string AccessMode,
   string TagKind,
   string Address,
@@ -62,6 +62,6 @@ public sealed record TagLeafNodeDto(
 public sealed record TreeDto(
   long Epoch,
   bool IsStarted,
-  string RootName,
+  string? RootName,
   IReadOnlyList<TagNodeDto> Nodes
 );

@@ -9,7 +9,7 @@ public sealed record DesignerCatalogDto(
 
 public sealed record DesignerNodeDto(
     string Name,
-    string Label,
+    string? Label,
     IReadOnlyList<DesignerFieldDto> Attributes,
     IReadOnlyList<string> Children,
     bool AllowsForeignElements,
@@ -18,19 +18,19 @@ public sealed record DesignerNodeDto(
 
 public sealed record DesignerFieldDto(
     string Name,
-    string Type,
+    string? Type,
     string Kind,
     bool Required,
     string? Default,
-    IReadOnlyList<string> EnumValues,
+    IReadOnlyList<string>? EnumValues,
     decimal? Min,
     decimal? Max,
     int? MinLength,
-    string Label,
+    string? Label,
     int? Order,
     string? Group,
     string? Placeholder,
     string? Help,
-    IReadOnlyList<DesignerFieldDto> Children,
+    IReadOnlyList<DesignerFieldDto>? Children,
     IReadOnlyList<string>? AppliesToTypes = null,
     IReadOnlyList<string>? AppliesToDrivers = null);
