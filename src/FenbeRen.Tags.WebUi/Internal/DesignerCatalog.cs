@@ -79,7 +79,7 @@ internal sealed class DesignerCatalog
             {
                 set.Add(XmlSchema.Read(reader, null));
             }
-            catch (XmlSchemaException ex)
+            catch (Exception ex) when (ex is XmlSchemaException or XmlException)
             {
                 throw new InvalidOperationException($"无法解析 schema \"{ns}\"：{ex.Message}", ex);
             }
