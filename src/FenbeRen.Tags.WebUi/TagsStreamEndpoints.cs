@@ -20,19 +20,24 @@ public static class TagsStreamEndpoints
         foreach (var path in new[] { "", EndpointConstants.Keyed("") })
         {
             group.MapGet(path + EndpointConstants.TreePath, (HttpContext context, TagsStreamRegistry registry) =>
-                Handle(context, registry, entry => Results.Json(entry.Hub.GetTree(), TagsStreamJsonContext.Default.TreeDto)));
+                Handle(context, registry, entry => Task.FromResult(
+                    Results.Json(entry.Hub.GetTree(), TagsStreamJsonContext.Default.TreeDto))));
             group.MapGet(path + EndpointConstants.StreamPath, (HttpContext context, TagsStreamRegistry registry) =>
-                Handle(context, registry, entry => Results.Empty, entry => StreamAsync(context, entry)));
+                Handle(context, registry, async entry =>
+                {
+                    await StreamAsync(context, entry);
+                    return Results.Empty;
+                }));
             group.MapPost(path + EndpointConstants.WriteValuePath, (HttpContext context, TagsStreamRegistry registry) =>
-                CommandAsync(context, registry, TagsStreamJsonContext.Default.WriteTagValueRequest,
-                    (entry, request) => TagsStreamCommands.WriteValueAsync(entry.Ctrl, request, entry.Options.CommandTimeout)));
+                Handle(context, registry, entry => CommandAsync(context, TagsStreamJsonContext.Default.WriteTagValueRequest,
+                    request => TagsStreamCommands.WriteValueAsync(entry.Ctrl, request, entry.Options.CommandTimeout))));
             group.MapPost(path + EndpointConstants.RescanPath, (HttpContext context, TagsStreamRegistry registry) =>
-                CommandAsync(context, registry, TagsStreamJsonContext.Default.RescanTagRequest,
-                    (entry, request) => TagsStreamCommands.RescanAsync(entry.Ctrl, request, entry.Options.CommandTimeout)));
+                Handle(context, registry, entry => CommandAsync(context, TagsStreamJsonContext.Default.RescanTagRequest,
+                    request => TagsStreamCommands.RescanAsync(entry.Ctrl, request, entry.Options.CommandTimeout))));
             group.MapGet(path + EndpointConstants.CatalogPath, (HttpContext context, TagsStreamRegistry registry) =>
-                Handle(context, registry, _ => Results.Json(
+                Handle(context, registry, _ => Task.FromResult(Results.Json(
                     context.RequestServices.GetRequiredService<DesignerCatalog>().Catalog,
-                    TagsStreamJsonContext.Default.DesignerCatalogDto)));
+                    TagsStreamJsonContext.Default.DesignerCatalogDto))));
             group.MapGet(path + EndpointConstants.UiPath, (HttpContext context, TagsStreamRegistry registry) =>
                 Handle(context, registry, _ => Page("ui.html")));
             group.MapGet(path + EndpointConstants.DesignerPath, (HttpContext context, TagsStreamRegistry registry) =>
@@ -44,30 +49,22 @@ public static class TagsStreamEndpoints
     }
 
     /// <summary>按路由值 <c>keyed</c> 选出观测流；未注册的 key 答 404。</summary>
-    private static async Task<IResult> Handle(HttpContext context, TagsStreamRegistry registry,
-        Func<TagsStreamEntry, IResult> handler, Func<TagsStreamEntry, Task>? stream = null)
+    private static Task<IResult> Handle(HttpContext context, TagsStreamRegistry registry,
+        Func<TagsStreamEntry, Task<IResult>> handler)
     {
         var key = context.GetRouteValue(EndpointConstants.KeyedRouteValue) as string;
-        if (registry.Get(key) is not { } entry)
-            return Results.NotFound();
-        if (stream is not null)
-            await stream(entry);
-        return handler(entry);
+        return registry.Get(key) is { } entry ? handler(entry) : Task.FromResult(Results.NotFound());
     }
 
-    private static async Task<IResult> CommandAsync<TRequest>(HttpContext context, TagsStreamRegistry registry,
+    private static async Task<IResult> CommandAsync<TRequest>(HttpContext context,
         System.Text.Json.Serialization.Metadata.JsonTypeInfo<TRequest> requestType,
-        Func<TagsStreamEntry, TRequest, Task<CommandOutcome>> command)
+        Func<TRequest, Task<CommandOutcome>> command)
     {
-        var key = context.GetRouteValue(EndpointConstants.KeyedRouteValue) as string;
-        if (registry.Get(key) is not { } entry)
-            return Results.NotFound();
-
         CommandOutcome outcome;
         try
         {
             outcome = await context.Request.ReadFromJsonAsync(requestType, context.RequestAborted) is { } request
-                ? await command(entry, request)
+                ? await command(request)
                 : CommandOutcome.BadRequest("请求体不能为空");
         }
         catch (Exception ex) when (ex is System.Text.Json.JsonException or InvalidOperationException)
@@ -109,7 +106,7 @@ public static class TagsStreamEndpoints
         }
     }
 
-    private static IResult Page(string name) =>
-        Results.Stream(typeof(TagsStreamEndpoints).Assembly.GetManifestResourceStream("FenbeRen.Tags.WebUi.Pages." + name)!,
-            "text/html; charset=utf-8");
+    private static Task<IResult> Page(string name) =>
+        Task.FromResult(Results.Stream(typeof(TagsStreamEndpoints).Assembly.GetManifestResourceStream("FenbeRen.Tags.WebUi.Pages." + name)!,
+            "text/html; charset=utf-8"));
 }

@@ -21,6 +21,7 @@ internal sealed class TagsEntryRunner
         new BoundedChannelOptions(IntentQueueCapacity) { FullMode = BoundedChannelFullMode.Wait, SingleReader = true });
     private readonly IReadOnlyDictionary<string, ITagDriver> _drivers;
     private readonly ILogger _logger;
+    private readonly object _gate = new();
     private TagGrpTurnProcess[] _processes = [];
     private long _turn;
 
@@ -45,11 +46,11 @@ internal sealed class TagsEntryRunner
 
     public IDisposable Subscribe(TagGrpTurnProcess process)
     {
-        lock (_intents)
+        lock (_gate)
             _processes = [.. _processes, process];
         return new ActionDisposable(() =>
         {
-            lock (_intents)
+            lock (_gate)
                 _processes = [.. _processes.Where(p => p != process)];
         });
     }
