@@ -36,18 +36,19 @@ internal sealed class TagsProjectLoader
 
     private void Fill(RuntimeTagGrp grp, XElement element, RuntimeTagGrp? entry)
     {
-        foreach (var child in element.Elements())
+        // 别的命名空间里的元素是驱动的设置，这里不管。
+        foreach (var child in element.Elements().Where(e => e.Name.Namespace == XNamespace.None))
         {
             switch (child.Name.LocalName)
             {
-                case "Group" when child.Name.Namespace == XNamespace.None:
+                case "Group":
                     var sub = new RuntimeTagGrp(Describe(child), grp);
                     Add(grp, sub.Descriptor.Name, new TagUnion.TagGrp(sub));
                     if (sub.Descriptor.IsEntry && !Entries.TryAdd(sub.Descriptor.Name, sub))
                         throw new InvalidDataException("入口组重名：" + sub.Descriptor.Name);
                     Fill(sub, child, sub.Descriptor.IsEntry ? sub : entry);
                     break;
-                case "Cbnt" when child.Name.Namespace == XNamespace.None:
+                case "Cbnt":
                     var cbnt = new RuntimeTagCbnt(Describe(child), grp);
                     Add(grp, cbnt.Descriptor.Name, new TagUnion.TagCbnt(cbnt));
                     foreach (var tagElement in child.Elements("Tag"))
@@ -57,7 +58,7 @@ internal sealed class TagsProjectLoader
                             throw new InvalidDataException($"{cbnt.Descriptor.Name} 下有重名节点：{tag.Descriptor.Name}");
                     }
                     break;
-                case "Tag" when child.Name.Namespace == XNamespace.None:
+                case "Tag":
                     var unit = CreateTag(child, grp, entry);
                     Add(grp, unit.Descriptor.Name, new TagUnion.TagUnit(unit));
                     break;
