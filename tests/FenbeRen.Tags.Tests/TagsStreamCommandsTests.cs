@@ -32,6 +32,7 @@ public class TagsStreamCommandsTests
     [Theory]
     [InlineData("e1/i32", "1.5", 400)]
     [InlineData("e1/u8", "256", 400)]
+    [InlineData("e1/f", "1,5", 400)]
     [InlineData("e1/bit", "yes", 400)]
     [InlineData("e1/ro", "1", 409)]
     public async Task Unparsable_and_read_only_values_are_refused(string path, string raw, int status)

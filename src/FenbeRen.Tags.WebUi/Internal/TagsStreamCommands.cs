@@ -241,7 +241,7 @@ internal static class TagsStreamCommands
 
     private const NumberStyles FloatFormat =
         NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite | NumberStyles.AllowLeadingSign
-        | NumberStyles.AllowDecimalPoint | NumberStyles.AllowThousands | NumberStyles.AllowExponent;
+        | NumberStyles.AllowDecimalPoint | NumberStyles.AllowExponent;
 
     private readonly struct Target(ITagsProject project, ITag tag, ITagGrp entry)
     {
