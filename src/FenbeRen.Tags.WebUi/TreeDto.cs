@@ -3,7 +3,7 @@ using System.Text.Json.Serialization;
 
 namespace FenbeRen.Tags.WebUi;
 
-/// <summary>Полиморфный DTO-узел `KindTagTree`. Дискриминатор — JSON-свойство `kind`.</summary>
+/// <summary>A node of the tag tree; the JSON property `kind` tells its type.</summary>
 [JsonPolymorphic(TypeDiscriminatorPropertyName = "kind")]
 [JsonDerivedType(typeof(TagGrpNodeDto), "grp")]
 [JsonDerivedType(typeof(TagCbntNodeDto), "cbnt")]
@@ -18,7 +18,7 @@ public abstract record TagNodeDto(
   string AccessMode
 );
 
-/// <summary>Папка (`KindTagGrp`). Настройки папки — EntryKey, IsEntry, IsEnabled, ScanIntervalMs.</summary>
+/// <summary>A group (`grp`). Its settings: EntryKey, IsEntry, IsEnabled, ScanIntervalMs.</summary>
 public sealed record TagGrpNodeDto(
   string Path,
   string? Parent,
@@ -32,7 +32,7 @@ public sealed record TagGrpNodeDto(
   int? ScanIntervalMs
 ) : TagNodeDto(Path, Parent, Depth, Name, ChannelName, AccessMode);
 
-/// <summary>Вектор-хост области (`KindTagCbntLine`).</summary>
+/// <summary>A cbnt block (`cbnt`), scanned as a whole from its start address.</summary>
 public sealed record TagCbntNodeDto(
   string Path,
   string? Parent,
@@ -44,7 +44,7 @@ public sealed record TagCbntNodeDto(
   string? StartAddress
 ) : TagNodeDto(Path, Parent, Depth, Name, ChannelName, AccessMode);
 
-/// <summary>Атомарная метка (`KindTag`) — несёт адрес, размер и физическую обёртку-разрядность (`TagKind`).</summary>
+/// <summary>A test point (`tag`): its address, size and value type (`TagKind`).</summary>
 public sealed record TagLeafNodeDto(
   string Path,
   string? Parent,
@@ -58,7 +58,7 @@ public sealed record TagLeafNodeDto(
   bool IsReadOnly
 ) : TagNodeDto(Path, Parent, Depth, Name, ChannelName, AccessMode);
 
-/// <summary>Полное дерево узлов.</summary>
+/// <summary>The whole tree of nodes.</summary>
 public sealed record TreeDto(
   long Epoch,
   bool IsStarted,
