@@ -8,7 +8,7 @@ using FenbeRen.Tags.WebUi.Internal;
 
 namespace FenbeRen.Tags.WebUi;
 
-/// <summary>掌逻辑投喂：值流的唯一生产者。</summary>
+/// <summary>观测流的广播枢纽：值流的唯一生产者。</summary>
 internal sealed class TagsStreamHub : ITagsStreamHub, System.IDisposable
 {
     private readonly ITagsProjectCtrl _ctrl;
@@ -383,14 +383,14 @@ internal sealed class TagsStreamHub : ITagsStreamHub, System.IDisposable
         if (values.Count == 0)
         {
             // 纯标志变化：发送空值帧，仅携带容器标志。
-            PublishLocked(batch.Epoch, stream, batch.SampledAtUtc, false, System.Array.Empty<TagValueDto>(), containerFlags);
+            PublishFrame(batch.Epoch, stream, batch.SampledAtUtc, false, System.Array.Empty<TagValueDto>(), containerFlags);
             return;
         }
 
         var maxPerFrame = System.Math.Max(1, _options.MaxValuesPerFrame);
         if (values.Count <= maxPerFrame)
         {
-            PublishLocked(batch.Epoch, stream, batch.SampledAtUtc, false, values, containerFlags);
+            PublishFrame(batch.Epoch, stream, batch.SampledAtUtc, false, values, containerFlags);
             return;
         }
 
@@ -400,12 +400,12 @@ internal sealed class TagsStreamHub : ITagsStreamHub, System.IDisposable
             var chunkSize = System.Math.Min(maxPerFrame, values.Count - start);
             var chunk = values.GetRange(start, chunkSize);
             // 容器标志只随首帧发送。
-            PublishLocked(batch.Epoch, stream, batch.SampledAtUtc, false, chunk, start == 0 ? containerFlags : null);
+            PublishFrame(batch.Epoch, stream, batch.SampledAtUtc, false, chunk, start == 0 ? containerFlags : null);
             start += maxPerFrame;
         }
     }
 
-    private void PublishLocked(long epoch, FenbeRen.Tags.WebUi.Internal.EntryStream stream, System.DateTime sampledAtUtc, bool full, IReadOnlyList<TagValueDto> values, IReadOnlyList<ContainerFlagDto>? containerFlags)
+    private void PublishFrame(long epoch, EntryStream stream, System.DateTime sampledAtUtc, bool full, IReadOnlyList<TagValueDto> values, IReadOnlyList<ContainerFlagDto>? containerFlags)
     {
         lock (_gate)
         {
@@ -457,9 +457,9 @@ internal sealed class TagsStreamHub : ITagsStreamHub, System.IDisposable
     {
         private readonly TagsStreamHub _hub;
         private readonly long _runId;
-        private System.Collections.Generic.List<System.IDisposable>? _subscriptions;
+        private List<System.IDisposable>? _subscriptions;
 
-        internal ProjectAttachment(TagsStreamHub hub, long runId, System.Collections.Generic.List<System.IDisposable> subscriptions)
+        internal ProjectAttachment(TagsStreamHub hub, long runId, List<System.IDisposable> subscriptions)
         {
             _hub = hub;
             _runId = runId;
