@@ -45,21 +45,21 @@ internal sealed class EntryValuesCollector
                 (changed ??= []).Add(CreateValueDto(leaf));
             }
 
-            var disabled = new List<ContainerFlagDto>();
+            var containerFlags = new List<ContainerFlagDto>();
             foreach (var container in _containers)
             {
                 var current = container.IsEnabled;
                 if (_prevContainerIsEnabledFlags.TryGetValue(container.Identity, out var was) && was == current)
                     continue;
                 _prevContainerIsEnabledFlags[container.Identity] = current;
-                disabled.Add(new ContainerFlagDto(container.Path, current));
+                containerFlags.Add(new ContainerFlagDto(container.Path, current));
             }
 
-            return changed is null && disabled.Count == 0 ? null : new EntryDelta(changed ?? [], disabled);
+            return changed is null && containerFlags.Count == 0 ? null : new EntryDelta(changed ?? [], containerFlags);
         }
     }
 
-    /// <summary>Every test point as the hello snapshot carries it.</summary>
+    /// <summary>Every test point, as a full frame carries it.</summary>
     public List<TagValueDto> GetAll()
     {
         lock (_gate)
@@ -158,17 +158,17 @@ internal sealed class ProjectIndex
         var scanRoot = project.Tags;
         var entries = scanRoot.ScanEntries();
 
-        var trunk = new IndexVisitor(entries);
-        new TagUnion.TagGrp(scanRoot).Accept(trunk);
+        var visitor = new IndexVisitor(entries);
+        new TagUnion.TagGrp(scanRoot).Accept(visitor);
 
         var indexed = new List<EntryStream>(entries.Count);
         foreach (var entry in entries)
         {
-            if (trunk.Collected.TryGetValue(entry, out var acc))
+            if (visitor.Collected.TryGetValue(entry, out var acc))
                 indexed.Add(new EntryStream(entry.TagName(), acc.Path, entry, acc.Leaves, acc.Containers));
         }
 
-        var tree = new TreeDto(epoch, true, scanRoot.TagName(), trunk.Nodes);
+        var tree = new TreeDto(epoch, true, scanRoot.TagName(), visitor.Nodes);
         return new ProjectIndex(epoch, tree, indexed);
     }
 
