@@ -120,11 +120,10 @@ internal sealed class DesignerCatalog
                 continue;
 
             // schema.Elements.Values 是该命名空间顶层的全部元素声明，各自成为一个面板。
-            var panelIndex = 0;
-            var panels = new List<(int Sequence, DesignerFieldDto Panel)>();
+            var panels = new List<DesignerFieldDto>();
             foreach (XmlSchemaElement element in schema.Elements.Values)
             {
-                panels.Add((panelIndex++, DescribeElement(element, ns, annotations, required: false)));
+                panels.Add(DescribeElement(element, ns, annotations, required: false));
             }
 
             drivers.Add(new DesignerDriverDto(
@@ -132,7 +131,7 @@ internal sealed class DesignerCatalog
                 DisplayName: meta.DisplayName ?? meta.Name,
                 Namespace: ns,
                 Prefix: meta.Prefix ?? DerivePrefix(ns),
-                Fields: [.. panels.OrderBy(f => f.Panel.Order ?? int.MaxValue).Select(f => f.Panel)],
+                Fields: [.. panels.OrderBy(f => f.Order ?? int.MaxValue)],
                 TagAttributes: meta.TagAttributes,
                 CbntAttributes: meta.CbntAttributes
             ));
@@ -254,17 +253,17 @@ internal sealed class DesignerCatalog
                     case XmlSchemaEnumerationFacet e when !string.IsNullOrEmpty(e.Value):
                         enums.Add(e.Value);
                         break;
-                    case XmlSchemaMinInclusiveFacet min1:
-                        min = ParseDecimal(min1.Value) ?? min;
+                    case XmlSchemaMinInclusiveFacet minInclusive:
+                        min = ParseDecimal(minInclusive.Value) ?? min;
                         break;
-                    case XmlSchemaMaxInclusiveFacet max1:
-                        max = ParseDecimal(max1.Value) ?? max;
+                    case XmlSchemaMaxInclusiveFacet maxInclusive:
+                        max = ParseDecimal(maxInclusive.Value) ?? max;
                         break;
-                    case XmlSchemaMaxExclusiveFacet max2:
-                        max = ParseDecimal(max2.Value) ?? max;
+                    case XmlSchemaMaxExclusiveFacet maxExclusive:
+                        max = ParseDecimal(maxExclusive.Value) ?? max;
                         break;
-                    case XmlSchemaMinLengthFacet minLength1:
-                        minLength = int.TryParse(minLength1.Value, NumberStyles.Integer, CultureInfo.InvariantCulture, out var len) ? len : minLength;
+                    case XmlSchemaMinLengthFacet minLengthFacet:
+                        minLength = int.TryParse(minLengthFacet.Value, NumberStyles.Integer, CultureInfo.InvariantCulture, out var len) ? len : minLength;
                         break;
                 }
             }
@@ -357,14 +356,14 @@ internal sealed class DesignerCatalog
 
             if (element.ElementSchemaType is XmlSchemaComplexType complex)
             {
-                var tagName = complex.QualifiedName.Name; // 没名字就是匿名复杂类型，回退到元素声明身上的标注。
-                var ui = _annotations.TypeUi(tagName) ?? _annotations.ElementUi(string.Empty, name);
+                var typeName = complex.QualifiedName.Name; // 没名字就是匿名复杂类型，回退到元素声明身上的标注。
+                var ui = _annotations.TypeUi(typeName) ?? _annotations.ElementUi(string.Empty, name);
 
                 var (children, allowsForeign) = DesignerCatalog.WalkParticle(complex.ContentTypeParticle);
                 Nodes.Add(new DesignerNodeDto(
                     Name: name,
                     Label: ui?.Label,
-                    Attributes: DescribeAttributes(complex, tagName),
+                    Attributes: DescribeAttributes(complex, typeName),
                     Children: [.. children.Select(c => c.QualifiedName.Name)],
                     AllowsForeignElements: allowsForeign,
                     AllowsCustomAttributes: complex.AttributeWildcard != null,
