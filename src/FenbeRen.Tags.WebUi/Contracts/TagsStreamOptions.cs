@@ -1,4 +1,3 @@
-#nullable enable
 using System;
 
 namespace FenbeRen.Tags.WebUi;
@@ -12,12 +11,12 @@ public sealed class TagsStreamOptions
     public TimeSpan HeartbeatInterval { get; set; } = TimeSpan.FromSeconds(15);
     /// <summary>Periodic snapshot interval.</summary>
     public TimeSpan ReconcileInterval { get; set; } = TimeSpan.FromSeconds(1);
-    /// <summary>Capacity of the process-wide frame channel.</summary>
+    /// <summary>Capacity of each client's frame queue; a client that overflows it is resynced.</summary>
     public int PiperQueueCapacity { get; set; } = 64;
     /// <summary>Maximum number of tag values per data frame sent to web clients.</summary>
     public int MaxValuesPerFrame { get; set; } = 2000;
-    /// <summary>Capacity of the bounded pending-request queue feeding the
-    /// command processor.</summary>
+    /// <summary>Capacity of the bounded queue of turn deltas waiting to be
+    /// published; when it overflows, every client is resynced.</summary>
     public int PendingQueueCapacity { get; set; } = 1024;
     /// <summary>Per-request timeout for command operations (write, rescan).</summary>
     public TimeSpan CommandTimeout { get; set; } = TimeSpan.FromSeconds(5);
