@@ -64,7 +64,7 @@ internal static class TagsStreamCommands
         Task done;
         try
         {
-            if (!target.Project.WriteIntent(target.Entry.TagName(), new TagGrpWriteIntent(EnterScanAsync), out done))
+            if (!target.Project.WriteIntent(target.Entry.TagName(), new TagGrpWriteIntent(ApplyAsync), out done))
             {
                 await ObserveAsync(done).ConfigureAwait(false);
                 return CommandOutcome.Conflict("该入口的写入意图队列已满，请稍后重试");
@@ -89,7 +89,7 @@ internal static class TagsStreamCommands
             return CommandOutcome.Failure(ex.Message);
         }
 
-        ValueTask EnterScanAsync(ITagGrp _, CancellationToken __)
+        ValueTask ApplyAsync(ITagGrp _, CancellationToken __)
         {
             mutate();
             return ValueTask.CompletedTask;
