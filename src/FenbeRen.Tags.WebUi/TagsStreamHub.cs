@@ -9,7 +9,7 @@ using FenbeRen.Tags.WebUi.Internal;
 namespace FenbeRen.Tags.WebUi;
 
 /// <summary>观测流的广播枢纽：值流的唯一生产者。</summary>
-internal sealed class TagsStreamHub : ITagsStreamHub, System.IDisposable
+internal sealed class TagsStreamHub : ITagsStreamHub, IDisposable
 {
     private readonly ITagsProjectCtrl _ctrl;
     private readonly TagsStreamOptions _options;
@@ -17,7 +17,7 @@ internal sealed class TagsStreamHub : ITagsStreamHub, System.IDisposable
     private readonly object _gate = new object();
     private readonly HashSet<SseFramesPiper> _pipers = new HashSet<SseFramesPiper>();
     private readonly Channel<PendingBatch> _pending;
-    private System.IDisposable? _attachment;
+    private IDisposable? _attachment;
     private volatile ProjectIndex? _index;
     private volatile ITagsProject? _project;
     private volatile StateDto _state = new(0, false, null);
@@ -36,21 +36,21 @@ internal sealed class TagsStreamHub : ITagsStreamHub, System.IDisposable
         _ctrl = ctrl;
         _options = options;
         _logger = logger;
-        if (options.ReconcileInterval <= System.TimeSpan.Zero)
+        if (options.ReconcileInterval <= TimeSpan.Zero)
         {
-            throw new System.ArgumentOutOfRangeException(nameof(options), options.ReconcileInterval, "ReconcileInterval 必须大于 0");
+            throw new ArgumentOutOfRangeException(nameof(options), options.ReconcileInterval, "ReconcileInterval 必须大于 0");
         }
-        if (options.HeartbeatInterval <= System.TimeSpan.Zero)
+        if (options.HeartbeatInterval <= TimeSpan.Zero)
         {
-            throw new System.ArgumentOutOfRangeException(nameof(options), options.HeartbeatInterval, "HeartbeatInterval 必须大于 0");
+            throw new ArgumentOutOfRangeException(nameof(options), options.HeartbeatInterval, "HeartbeatInterval 必须大于 0");
         }
         if (options.PiperQueueCapacity <= 0)
         {
-            throw new System.ArgumentOutOfRangeException(nameof(options), options.PiperQueueCapacity, "SubscriberQueueCapacity 必须大于 0");
+            throw new ArgumentOutOfRangeException(nameof(options), options.PiperQueueCapacity, "SubscriberQueueCapacity 必须大于 0");
         }
         if (options.PendingQueueCapacity <= 0)
         {
-            throw new System.ArgumentOutOfRangeException(nameof(options), options.PendingQueueCapacity, "PendingQueueCapacity 必须大于 0");
+            throw new ArgumentOutOfRangeException(nameof(options), options.PendingQueueCapacity, "PendingQueueCapacity 必须大于 0");
         }
         _pending = Channel.CreateBounded<PendingBatch>(new BoundedChannelOptions(options.PendingQueueCapacity)
         {
@@ -138,7 +138,7 @@ internal sealed class TagsStreamHub : ITagsStreamHub, System.IDisposable
         var index = _index;
         var state = _state;
         return index is null || !state.IsStarted
-            ? new TreeDto(state.Epoch, false, string.Empty, System.Array.Empty<TagNodeDto>())
+            ? new TreeDto(state.Epoch, false, string.Empty, Array.Empty<TagNodeDto>())
             : index.Tree;
     }
 
@@ -185,11 +185,11 @@ internal sealed class TagsStreamHub : ITagsStreamHub, System.IDisposable
     }
 
     /// <summary>重连补齐：state + 按当前集合过滤的全量帧。</summary>
-    public IReadOnlyList<System.ReadOnlyMemory<byte>> BuildSyncFrames(SseFramesPiper piper)
+    public IReadOnlyList<ReadOnlyMemory<byte>> BuildSyncFrames(SseFramesPiper piper)
     {
         lock (_gate)
         {
-            var frames = new List<System.ReadOnlyMemory<byte>>{ SseFrames.State(_state) };
+            var frames = new List<ReadOnlyMemory<byte>>{ SseFrames.State(_state) };
             var index = _index;
             if (index != null && _state.IsStarted)
             {
@@ -209,17 +209,17 @@ internal sealed class TagsStreamHub : ITagsStreamHub, System.IDisposable
     public void Dispose() => Stop();
 
     /// <summary>构建项目索引并广播状态，再为每个入口订阅轮次回调（<see cref="ITagsProject.SubscribeTurnProcess"/>）。</summary>
-    private System.IDisposable AttachProject(ITagsProject project, long runId)
+    private IDisposable AttachProject(ITagsProject project, long runId)
     {
         ProjectIndex index;
         try
         {
             index = ProjectIndex.Build(runId, project);
         }
-        catch (System.Exception ex)
+        catch (Exception ex)
         {
             _logger?.LogError(ex, "构建观测索引失败（项目根目录={ProjectRoot}）", project.ProjectRoot);
-            return new ProjectAttachment(this, runId, new List<System.IDisposable>(0));
+            return new ProjectAttachment(this, runId, new List<IDisposable>(0));
         }
 
         lock (_gate)
@@ -234,7 +234,7 @@ internal sealed class TagsStreamHub : ITagsStreamHub, System.IDisposable
             }
         }
 
-        var subscriptions = new List<System.IDisposable>(index.Entries.Count);
+        var subscriptions = new List<IDisposable>(index.Entries.Count);
         foreach (var stream in index.Entries)
         {
             if (Volatile.Read(ref _stopped) != 0)
@@ -248,7 +248,7 @@ internal sealed class TagsStreamHub : ITagsStreamHub, System.IDisposable
                     entryKey,
                     (_, _, _) => { OnTurn(runId, entryKey); return Task.CompletedTask; }));
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
                 _logger?.LogWarning(ex, "无法为入口 {Entry} 订阅轮次回调（项目可能已释放）：该入口只能观测结构，观测不到值", entryKey);
             }
@@ -303,7 +303,7 @@ internal sealed class TagsStreamHub : ITagsStreamHub, System.IDisposable
             return;
         }
 
-        var batch = new PendingBatch(epoch, entryKey, System.DateTime.UtcNow, delta);
+        var batch = new PendingBatch(epoch, entryKey, DateTime.UtcNow, delta);
         if (!_pending.Writer.TryWrite(batch))
         {
             Interlocked.Exchange(ref _overflow, 1);
@@ -327,7 +327,7 @@ internal sealed class TagsStreamHub : ITagsStreamHub, System.IDisposable
                     {
                         Publish(batch);
                     }
-                    catch (System.Exception ex)
+                    catch (Exception ex)
                     {
                         _logger?.LogError(ex, "发送观测帧失败（入口={Entry}）", batch.EntryKey);
                     }
@@ -348,14 +348,14 @@ internal sealed class TagsStreamHub : ITagsStreamHub, System.IDisposable
     private async Task HeartbeatAsync(CancellationToken ct)
     {
         using var timer = new PeriodicTimer(_options.ReconcileInterval);
-        var nextPing = System.DateTime.UtcNow + _options.HeartbeatInterval;
+        var nextPing = DateTime.UtcNow + _options.HeartbeatInterval;
         try
         {
             while (await timer.WaitForNextTickAsync(ct).ConfigureAwait(false))
             {
-                if (System.DateTime.UtcNow >= nextPing)
+                if (DateTime.UtcNow >= nextPing)
                 {
-                    nextPing = System.DateTime.UtcNow + _options.HeartbeatInterval;
+                    nextPing = DateTime.UtcNow + _options.HeartbeatInterval;
                     Broadcast(SseFrames.Ping);
                 }
             }
@@ -383,11 +383,11 @@ internal sealed class TagsStreamHub : ITagsStreamHub, System.IDisposable
         if (values.Count == 0)
         {
             // 纯标志变化：发送空值帧，仅携带容器标志。
-            PublishFrame(batch.Epoch, stream, batch.SampledAtUtc, false, System.Array.Empty<TagValueDto>(), containerFlags);
+            PublishFrame(batch.Epoch, stream, batch.SampledAtUtc, false, Array.Empty<TagValueDto>(), containerFlags);
             return;
         }
 
-        var maxPerFrame = System.Math.Max(1, _options.MaxValuesPerFrame);
+        var maxPerFrame = Math.Max(1, _options.MaxValuesPerFrame);
         if (values.Count <= maxPerFrame)
         {
             PublishFrame(batch.Epoch, stream, batch.SampledAtUtc, false, values, containerFlags);
@@ -397,7 +397,7 @@ internal sealed class TagsStreamHub : ITagsStreamHub, System.IDisposable
         var start = 0;
         while (start < values.Count)
         {
-            var chunkSize = System.Math.Min(maxPerFrame, values.Count - start);
+            var chunkSize = Math.Min(maxPerFrame, values.Count - start);
             var chunk = values.GetRange(start, chunkSize);
             // 容器标志只随首帧发送。
             PublishFrame(batch.Epoch, stream, batch.SampledAtUtc, false, chunk, start == 0 ? containerFlags : null);
@@ -405,7 +405,7 @@ internal sealed class TagsStreamHub : ITagsStreamHub, System.IDisposable
         }
     }
 
-    private void PublishFrame(long epoch, EntryStream stream, System.DateTime sampledAtUtc, bool full, IReadOnlyList<TagValueDto> values, IReadOnlyList<ContainerFlagDto>? containerFlags)
+    private void PublishFrame(long epoch, EntryStream stream, DateTime sampledAtUtc, bool full, IReadOnlyList<TagValueDto> values, IReadOnlyList<ContainerFlagDto>? containerFlags)
     {
         lock (_gate)
         {
@@ -424,13 +424,13 @@ internal sealed class TagsStreamHub : ITagsStreamHub, System.IDisposable
         }
     }
 
-    private System.ReadOnlyMemory<byte> BuildFullFrameLocked(ProjectIndex index, EntryStream stream)
+    private ReadOnlyMemory<byte> BuildFullFrameLocked(ProjectIndex index, EntryStream stream)
     {
         var all = stream.Collector.GetAll();
-        return SseFrames.Values(new EntryValuesDto(index.Epoch, stream.Key, stream.IncrementSeq(), System.DateTime.UtcNow, true, all, null));
+        return SseFrames.Values(new EntryValuesDto(index.Epoch, stream.Key, stream.IncrementSeq(), DateTime.UtcNow, true, all, null));
     }
 
-    private void Broadcast(System.ReadOnlyMemory<byte> frame)
+    private void Broadcast(ReadOnlyMemory<byte> frame)
     {
         lock (_gate)
         {
@@ -453,13 +453,13 @@ internal sealed class TagsStreamHub : ITagsStreamHub, System.IDisposable
         }
     }
 
-    private sealed class ProjectAttachment : System.IDisposable
+    private sealed class ProjectAttachment : IDisposable
     {
         private readonly TagsStreamHub _hub;
         private readonly long _runId;
-        private List<System.IDisposable>? _subscriptions;
+        private List<IDisposable>? _subscriptions;
 
-        internal ProjectAttachment(TagsStreamHub hub, long runId, List<System.IDisposable> subscriptions)
+        internal ProjectAttachment(TagsStreamHub hub, long runId, List<IDisposable> subscriptions)
         {
             _hub = hub;
             _runId = runId;
@@ -481,5 +481,5 @@ internal sealed class TagsStreamHub : ITagsStreamHub, System.IDisposable
         }
     }
 
-    private readonly record struct PendingBatch(long Epoch, string EntryKey, System.DateTime SampledAtUtc, EntryDelta Delta);
+    private readonly record struct PendingBatch(long Epoch, string EntryKey, DateTime SampledAtUtc, EntryDelta Delta);
 }
