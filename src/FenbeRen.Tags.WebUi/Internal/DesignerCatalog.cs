@@ -38,7 +38,7 @@ internal sealed class DesignerCatalog
     private static DesignerCatalogDto Build(IEnumerable<ITagsProjectSchemaProvider>? providers)
     {
         var sources = new List<(string Namespace, string Content)>();
-        sources.AddRange(FenbeRen.Tags.TagsProjectSchema.GetSchemaContents());
+        sources.AddRange(TagsProjectSchema.GetSchemaContents());
         if (providers is not null)
         {
             foreach (var provider in providers)
