@@ -21,7 +21,7 @@ internal sealed class DesignerCatalog
     /// <summary>元数据版本号。</summary>
     public const int CurrentVersion = 1;
 
-    /// <summary>作用集根元素名。</summary>
+    /// <summary>项目文件的根元素名。</summary>
     public const string RootElementName = "Project";
 
     private readonly Lazy<DesignerCatalogDto> _catalog;
@@ -333,7 +333,7 @@ internal sealed class DesignerCatalog
     // ---- 遍历：按 schema 走出结构 ----
 
     /// <summary>
-    /// 沿作用集走出的结构：从根元素起，每个元素声明按名字只走一遍。
+    /// 沿 schema 走出的结构：从根元素起，每个元素声明按名字只走一遍。
     /// </summary>
     private sealed class NodeCollector
     {
