@@ -89,6 +89,12 @@ public class TagsProjectTests
         Assert.Equal(500, outcome.StatusCode);
         Assert.Equal("设备拒绝写入", outcome.Error);
         Assert.True(projects.Tag("e1/i32").IsDirty);
+
+        // 块里有写不成的测点时，重扫不把整块标为已采集。
+        await TagsStreamCommands.WriteValueAsync(projects.Ctrl, new WriteTagValueRequest("e1/blk/b0", "5"), TimeSpan.FromSeconds(10));
+        Assert.Equal(CommandOutcome.Ok, await TagsStreamCommands.RescanAsync(projects.Ctrl, new RescanTagRequest("e1/blk/b1"), TimeSpan.FromSeconds(10)));
+        await Task.Delay(100);
+        Assert.False(((TagUnion.TagCbnt)projects.Ctrl.Project!.Tags.Descendant("e1/blk")).Value.IsScanned);
     }
 
     [Fact]

@@ -198,7 +198,7 @@ internal sealed class TagsEntryRunner
     private async Task<bool> GatherAsync(RuntimeTag tag, CancellationToken cancellationToken)
     {
         if (tag.IsDirty)
-            return true;
+            return false;
         try
         {
             var channel = tag.SearchChannel()!;
