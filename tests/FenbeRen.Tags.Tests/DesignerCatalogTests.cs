@@ -42,6 +42,7 @@ public class DesignerCatalogTests
                 <cbntAttribute name="batch" type="xs:boolean" />
               </xs:appinfo></xs:annotation>
               <xs:element name="Host" type="xs:string" />
+              <xs:element name="Port"><xs:simpleType><xs:restriction base="xs:int"><xs:maxExclusive value="65536" /></xs:restriction></xs:simpleType></xs:element>
             </xs:schema>
             """)]).Catalog;
 
@@ -52,7 +53,8 @@ public class DesignerCatalogTests
         Assert.Equal(("enum", "寄存器"), (driver.TagAttributes[1].Kind, driver.TagAttributes[1].Label));
         Assert.Equal(["holding", "input"], driver.TagAttributes[1].EnumValues);
         Assert.Equal("bool", Assert.Single(driver.CbntAttributes).Kind);
-        Assert.Equal("Host", Assert.Single(driver.Fields).Name);
+        Assert.Equal(["Host", "Port"], driver.Fields.Select(f => f.Name));
+        Assert.Equal(65535m, driver.Fields[1].Max);
     }
 
     [Fact]

@@ -260,7 +260,8 @@ internal sealed class DesignerCatalog
                         max = ParseDecimal(maxInclusive.Value) ?? max;
                         break;
                     case XmlSchemaMaxExclusiveFacet maxExclusive:
-                        max = ParseDecimal(maxExclusive.Value) ?? max;
+                        // Max 是含上界；设计器的数字框按整数步进，故取排除上界之下最大的整数。
+                        max = ParseDecimal(maxExclusive.Value) is { } bound ? Math.Ceiling(bound) - 1 : max;
                         break;
                     case XmlSchemaMinLengthFacet minLengthFacet:
                         minLength = int.TryParse(minLengthFacet.Value, NumberStyles.Integer, CultureInfo.InvariantCulture, out var len) ? len : minLength;
